@@ -1,0 +1,13 @@
+using WcfRawDataReaderService;
+
+namespace ProteoWizardDataReader
+{
+	public interface IProteoWizardReader
+	{
+		bool MoveNext();
+		/// <summary>
+		/// Valid only after MoveNext has returned true.
+		/// </summary>
+		RemoteSideScanData Current { get; }
+	}
+}
