@@ -1,7 +1,8 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using Nonlinear.RawDataReader.Interfaces;
-using ProteoWizardDataReader;
 using WcfRawDataReaderService;
 using Xunit;
 
@@ -12,18 +13,69 @@ namespace ProteoWizardDataReader.Tests
 		private static readonly string Sample = Path.Combine(AppContext.BaseDirectory, "sample.mzML");
 
 		/// <summary>
-		/// A caller's subclass, as the example writes one.
+		/// A caller's subclass, as the example writes one; a hook left null keeps the base behaviour.
 		/// </summary>
 		private class SampleReader : ProteoWizardReader
 		{
+			public Func<double, TimeSpan> FromMinutes, FromUnknownUnits;
+			public Func<double> UnknownPrecursorMz;
+			public Func<ISingleBinScan, ISingleBinScan> PostProcess;
+
 			public SampleReader(string path)
 				: base(new FileInfo(path))
+			{
+			}
+
+			public SampleReader(IProteoWizardFile file)
+				: base(file)
 			{
 			}
 
 			protected override ProfiledOrCentroided ResolveUnknownScanDataType()
 			{
 				return ProfiledOrCentroided.Centroid;
+			}
+
+			protected override TimeSpan ConvertRetentionTimeFromMinutes(double retentionTimeValue)
+			{
+				return FromMinutes == null ? base.ConvertRetentionTimeFromMinutes(retentionTimeValue) : FromMinutes(retentionTimeValue);
+			}
+
+			protected override TimeSpan ConvertRetentionTimeFromUnknownUnits(double retentionTimeValue)
+			{
+				return FromUnknownUnits == null ? base.ConvertRetentionTimeFromUnknownUnits(retentionTimeValue) : FromUnknownUnits(retentionTimeValue);
+			}
+
+			protected override double HandleUnknownPrecursorMz()
+			{
+				return UnknownPrecursorMz == null ? base.HandleUnknownPrecursorMz() : UnknownPrecursorMz();
+			}
+
+			protected override ISingleBinScan PostProcessScan(ISingleBinScan scan)
+			{
+				return PostProcess == null ? scan : PostProcess(scan);
+			}
+		}
+
+		/// <summary>
+		/// The sample, whose reads throw SEHException as often as it is told before they succeed.
+		/// </summary>
+		private class FailingFile(int failures) : IProteoWizardFile
+		{
+			private readonly IProteoWizardFile file = new ProteoWizardFile(new FileInfo(Sample));
+			public int Attempts;
+
+			public int ScanCount
+			{
+				get { return file.ScanCount; }
+			}
+
+			public IProteoWizardSpectrum Spectrum(int index)
+			{
+				Attempts++;
+				if (failures-- > 0)
+					throw new SEHException();
+				return file.Spectrum(index);
 			}
 		}
 
@@ -39,6 +91,70 @@ namespace ProteoWizardDataReader.Tests
 			RemoteSideScanData last = reader.Current;
 			Assert.False(reader.MoveNext());
 			Assert.Same(last, reader.Previous);
+		}
+
+		[Fact]
+		public void RetentionTimeFollowsItsUnit()
+		{
+			string noUnit = SampleVariant(" unitCvRef=\"UO\" unitAccession=\"UO:0000031\" unitName=\"minute\"", "");
+			Assert.Equal("Unknown time unit", Assert.Throws<InvalidOperationException>(() => new SampleReader(noUnit).MoveNext()).Message);
+			Assert.Equal(TimeSpan.FromHours(0.5), FirstScan(new SampleReader(noUnit) { FromUnknownUnits = TimeSpan.FromHours }).ScanStartTime);
+			Assert.Equal(TimeSpan.FromHours(0.5), FirstScan(new SampleReader(Sample) { FromMinutes = TimeSpan.FromHours }).ScanStartTime);
+			string hours = SampleVariant("UO:0000031\" unitName=\"minute", "UO:0000032\" unitName=\"hour");
+			Assert.Equal("Unexpected time unit hour", Assert.Throws<InvalidOperationException>(() => new SampleReader(hours).MoveNext()).Message);
+		}
+
+		[Fact]
+		public void PrecursorWithoutSelectedIonGoesToTheHook()
+		{
+			string noSelectedIon = SampleVariant("<selectedIonList.*</selectedIonList>", "");
+			SampleReader reader = new SampleReader(noSelectedIon);
+			reader.MoveNext();
+			Assert.StartsWith("Unknown precursor m/z", Assert.Throws<InvalidOperationException>(() => reader.MoveNext()).Message);
+			reader = new SampleReader(noSelectedIon) { UnknownPrecursorMz = () => 500.5 };
+			reader.MoveNext();
+			reader.MoveNext();
+			Assert.Equal(500.5, reader.Current.Scan.ScanDescription.PrecursorMz);
+		}
+
+		[Fact]
+		public void ReadThrowingSEHExceptionIsTriedThreeTimes()
+		{
+			FailingFile file = new FailingFile(2);
+			Assert.Equal(1, FirstScan(new SampleReader(file)).ScanNumber);
+			Assert.Equal(3, file.Attempts);
+
+			file = new FailingFile(3);
+			SampleReader reader = new SampleReader(file);
+			Assert.IsType<SEHException>(Assert.Throws<InvalidOperationException>(() => reader.MoveNext()).InnerException);
+			Assert.Equal(3, file.Attempts);
+			Assert.True(reader.MoveNext());
+			Assert.Equal(2, reader.Current.Scan.ScanDescription.ScanNumber);
+		}
+
+		[Fact]
+		public void CurrentHoldsThePostProcessedScan()
+		{
+			ISingleBinScan processed = null;
+			SampleReader reader = new SampleReader(Sample) { PostProcess = scan => processed = new SingleBinScan(new float[0], new float[0], new bool[0], scan.ScanDescription) };
+			reader.MoveNext();
+			Assert.Same(processed, reader.Current.Scan);
+		}
+
+		private static ScanDescription FirstScan(SampleReader reader)
+		{
+			Assert.True(reader.MoveNext());
+			return reader.Current.Scan.ScanDescription;
+		}
+
+		/// <summary>
+		/// Writes the sample with each match of the pattern replaced, and gives the new file's path.
+		/// </summary>
+		private static string SampleVariant(string pattern, string replacement)
+		{
+			string path = Path.GetTempFileName();
+			File.WriteAllText(path, Regex.Replace(File.ReadAllText(Sample), pattern, replacement));
+			return path;
 		}
 
 		private static void AssertNextScan(SampleReader reader, int number, double seconds, ProfiledOrCentroided dataType, Polarity polarity, double precursorMz, float[] mzs, float[] intensities)
