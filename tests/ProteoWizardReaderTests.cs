@@ -96,18 +96,18 @@ namespace ProteoWizardDataReader.Tests
 		[Fact]
 		public void RetentionTimeFollowsItsUnit()
 		{
-			string noUnit = SampleVariant(" unitCvRef=\"UO\" unitAccession=\"UO:0000031\" unitName=\"minute\"", "");
+			string noUnit = SampleVariant("noUnit", " unitCvRef=\"UO\" unitAccession=\"UO:0000031\" unitName=\"minute\"", "");
 			Assert.Equal("Unknown time unit", Assert.Throws<InvalidOperationException>(() => new SampleReader(noUnit).MoveNext()).Message);
 			Assert.Equal(TimeSpan.FromHours(0.5), FirstScan(new SampleReader(noUnit) { FromUnknownUnits = TimeSpan.FromHours }).ScanStartTime);
 			Assert.Equal(TimeSpan.FromHours(0.5), FirstScan(new SampleReader(Sample) { FromMinutes = TimeSpan.FromHours }).ScanStartTime);
-			string hours = SampleVariant("UO:0000031\" unitName=\"minute", "UO:0000032\" unitName=\"hour");
+			string hours = SampleVariant("hours", "UO:0000031\" unitName=\"minute", "UO:0000032\" unitName=\"hour");
 			Assert.Equal("Unexpected time unit hour", Assert.Throws<InvalidOperationException>(() => new SampleReader(hours).MoveNext()).Message);
 		}
 
 		[Fact]
 		public void PrecursorWithoutSelectedIonGoesToTheHook()
 		{
-			string noSelectedIon = SampleVariant("<selectedIonList.*</selectedIonList>", "");
+			string noSelectedIon = SampleVariant("noSelectedIon", "<selectedIonList.*</selectedIonList>", "");
 			SampleReader reader = new SampleReader(noSelectedIon);
 			reader.MoveNext();
 			Assert.StartsWith("Unknown precursor m/z", Assert.Throws<InvalidOperationException>(() => reader.MoveNext()).Message);
@@ -148,11 +148,11 @@ namespace ProteoWizardDataReader.Tests
 		}
 
 		/// <summary>
-		/// Writes the sample with each match of the pattern replaced, and gives the new file's path.
+		/// Writes the sample, with each match of the pattern replaced, to the named file beside it.
 		/// </summary>
-		private static string SampleVariant(string pattern, string replacement)
+		private static string SampleVariant(string name, string pattern, string replacement)
 		{
-			string path = Path.GetTempFileName();
+			string path = Path.Combine(AppContext.BaseDirectory, name + ".mzML");
 			File.WriteAllText(path, Regex.Replace(File.ReadAllText(Sample), pattern, replacement));
 			return path;
 		}
