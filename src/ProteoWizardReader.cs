@@ -54,7 +54,7 @@ namespace ProteoWizardDataReader
 				catch (System.Runtime.InteropServices.SEHException ex)
 				{
 					if (retryCount-- < 1)
-						throw new InvalidOperationException(String.Format(CultureInfo.CurrentCulture, "Could not read scan number {0}", scanIndex), ex);
+						throw new InvalidOperationException(String.Format(CultureInfo.CurrentCulture, "Could not read scan number {0}", scanIndex + 1), ex);
 				}
 			}
 			Current = new RemoteSideScanData(PostProcessScan(scan));

@@ -126,7 +126,9 @@ namespace ProteoWizardDataReader.Tests
 
 			file = new FailingFile(3);
 			SampleReader reader = new SampleReader(file);
-			Assert.IsType<SEHException>(Assert.Throws<InvalidOperationException>(() => reader.MoveNext()).InnerException);
+			InvalidOperationException error = Assert.Throws<InvalidOperationException>(() => reader.MoveNext());
+			Assert.Equal("Could not read scan number 1", error.Message);
+			Assert.IsType<SEHException>(error.InnerException);
 			Assert.Equal(3, file.Attempts);
 			Assert.True(reader.MoveNext());
 			Assert.Equal(2, reader.Current.Scan.ScanDescription.ScanNumber);
