@@ -97,8 +97,8 @@ namespace ProteoWizardDataReader
 			// intensity) pairs are dropped, because anonymous types compare by value.
 			if (mzs.Length > 1 && mzs[0] == mzs[1])
 			{
-				var zipped = mzs.Zip(intensities, (m, i) => new {Mz = m, Intensity = i}).Distinct();
-				scan = new SingleBinScan(zipped.Select(a => a.Mz).ToArray(), zipped.Select(a => a.Intensity).ToArray(), isMerged, scanDescription);
+				var zipped = mzs.Zip(intensities, (m, i) => new {Mz = m, Intensity = i}).Distinct().ToArray();
+				scan = new SingleBinScan(zipped.Select(a => a.Mz).ToArray(), zipped.Select(a => a.Intensity).ToArray(), new bool[zipped.Length], scanDescription);
 			}
 			else
 				scan = new SingleBinScan(mzs, intensities, isMerged, scanDescription);

@@ -40,6 +40,9 @@ namespace ProteoWizardDataReader
 
 		protected virtual void Dispose(bool disposing)
 		{
+			// The finalizer leaves the wrapped objects to their own finalizers.
+			if (!disposing)
+				return;
 			spectrum.Dispose();
 			mzArray.Dispose();
 			intensityArray.Dispose();

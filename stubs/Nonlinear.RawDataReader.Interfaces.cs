@@ -27,6 +27,7 @@ namespace Nonlinear.RawDataReader.Interfaces
 	{
 		float[] Mzs { get; }
 		float[] Intensities { get; }
+		bool[] IsMerged { get; }
 		ScanDescription ScanDescription { get; }
 	}
 
@@ -36,11 +37,13 @@ namespace Nonlinear.RawDataReader.Interfaces
 		{
 			Mzs = mzs;
 			Intensities = intensities;
+			IsMerged = isMerged;
 			ScanDescription = scanDescription;
 		}
 
 		public float[] Mzs { get; }
 		public float[] Intensities { get; }
+		public bool[] IsMerged { get; }
 		public ScanDescription ScanDescription { get; }
 	}
 

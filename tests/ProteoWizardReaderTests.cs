@@ -167,6 +167,7 @@ namespace ProteoWizardDataReader.Tests
 			Assert.Equal((number, 3, TimeSpan.FromSeconds(seconds), dataType, polarity, precursorMz), (description.ScanNumber, description.ScanCount, description.ScanStartTime, description.DataType, description.Polarity, description.PrecursorMz));
 			Assert.Equal(mzs, scan.Mzs);
 			Assert.Equal(intensities, scan.Intensities);
+			Assert.Equal(mzs.Length, scan.IsMerged.Length);
 		}
 	}
 }
