@@ -51,7 +51,7 @@ namespace ProteoWizardDataReader
 				{
 					scan = ReadCurrentScan(scanIndex);
 				}
-				catch (System.Runtime.InteropServices.SEHException ex)
+				catch (SEHException ex)
 				{
 					if (retryCount-- < 1)
 						throw new InvalidOperationException(String.Format(CultureInfo.CurrentCulture, "Could not read scan number {0}", scanIndex + 1), ex);
@@ -91,7 +91,7 @@ namespace ProteoWizardDataReader
 			float[] mzs = spectrum.MzArray.Select(n => (float) n).ToArray();
 			float[] intensities = spectrum.IntensityArray.Select(n => (float) n).ToArray();
 			bool[] isMerged = new bool[mzs.Length];
-			ScanDescription scanDescription = new ScanDescription(ScanStartTime(spectrum), scanNumber, FindIndicatedScanDataType(spectrum), spectrum.IonizationPolarity, Nonlinear.RawDataReader.Interfaces.EnergyLevel.All, precursorMz, file.ScanCount);
+			ScanDescription scanDescription = new ScanDescription(ScanStartTime(spectrum), scanNumber, FindIndicatedScanDataType(spectrum), spectrum.IonizationPolarity, EnergyLevel.All, precursorMz, file.ScanCount);
 			ISingleBinScan scan;
 			// Equal first m/z values are taken to mean repeated peaks. Exact duplicate (m/z,
 			// intensity) pairs are dropped, because anonymous types compare by value.
