@@ -90,7 +90,6 @@ namespace ProteoWizardDataReader
 		{
 			float[] mzs = spectrum.MzArray.Select(n => (float) n).ToArray();
 			float[] intensities = spectrum.IntensityArray.Select(n => (float) n).ToArray();
-			bool[] isMerged = new bool[mzs.Length];
 			ScanDescription scanDescription = new ScanDescription(ScanStartTime(spectrum), scanNumber, FindIndicatedScanDataType(spectrum), spectrum.IonizationPolarity, EnergyLevel.All, precursorMz, file.ScanCount);
 			ISingleBinScan scan;
 			// Equal first m/z values are taken to mean repeated peaks. Exact duplicate (m/z,
@@ -101,7 +100,7 @@ namespace ProteoWizardDataReader
 				scan = new SingleBinScan(zipped.Select(a => a.Mz).ToArray(), zipped.Select(a => a.Intensity).ToArray(), new bool[zipped.Length], scanDescription);
 			}
 			else
-				scan = new SingleBinScan(mzs, intensities, isMerged, scanDescription);
+				scan = new SingleBinScan(mzs, intensities, new bool[mzs.Length], scanDescription);
 			return scan;
 		}
 
