@@ -19,7 +19,7 @@ namespace ProteoWizardDataReader
 
 		public int ScanCount
 		{
-			get { return (int) msDataFile.run.spectrumList.size(); }
+			get { return msDataFile.run.spectrumList.size(); }
 		}
 
 		public IProteoWizardSpectrum Spectrum(int index)
